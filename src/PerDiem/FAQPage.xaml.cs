@@ -65,6 +65,50 @@ namespace PerDiem
 
 
         /// <summary>
+        /// Makes one node per child group of xamlItemGroups: a question, a link or a plain name.
+        /// A group's own child groups become its child nodes; a group without any gets one leaf
+        /// per XamlItem instead.
+        /// </summary>
+        static ObservableCollection<TreeViewNode> ProcessXamlItemGroups(XamlItemGroup xamlItemGroups)
+        {
+            ObservableCollection<TreeViewNode> rootNodes = new ObservableCollection<TreeViewNode>();
+
+            foreach (var xamlItemGroup in xamlItemGroups.Children)
+            {
+                Label label = new Label { VerticalOptions = LayoutOptions.Center, TextColor = Color.White, FontSize = 16 };
+                label.SetBinding(Label.TextProperty, "Name");
+
+                Label question_label = null;
+                Label hyperlink_label = null;
+                if (xamlItemGroup.Question != null)
+                {
+                    question_label = new Label { TextColor = Color.White, FontSize = 15 };
+                    question_label.SetBinding(Label.TextProperty, "Question");
+                }
+                else if (xamlItemGroup.Hyperlink != null)
+                {
+                    hyperlink_label = new Label { TextColor = Color.LightBlue, FontSize = 15, TextDecorations = TextDecorations.Underline };
+                    hyperlink_label.SetBinding(Label.TextProperty, "Name");
+                }
+
+                TreeViewNode groupTreeViewNode = CreateTreeViewNode(xamlItemGroup, label, false, question_label, hyperlink_label);
+
+                if (xamlItemGroup.Children.Count > 0)
+                {
+                    groupTreeViewNode.Children = ProcessXamlItemGroups(xamlItemGroup);
+                }
+                else
+                {
+                    ProcessXamlItems(groupTreeViewNode, xamlItemGroup);
+                }
+
+                rootNodes.Add(groupTreeViewNode);
+            }
+
+            return rootNodes;
+        }
+
+        /// <summary>
         /// Replaces the node's children with one leaf per XamlItem; no items gives an empty
         /// collection.
         /// </summary>

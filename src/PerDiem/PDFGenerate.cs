@@ -25,6 +25,12 @@ namespace PerDiem
         /// </summary>
         IDownloader downloader = DependencyService.Get<IDownloader>();
 
+        /// <summary>
+        /// The logo at the top of every report; GALVIVO_SERVER, when set, replaces the scheme,
+        /// host and port.
+        /// </summary>
+        static readonly string LogoUrl = (Environment.GetEnvironmentVariable("GALVIVO_SERVER") ?? "https://www.galvivo.gov") + "/sites/galvivo.gov/templates/resources/images/nav-logo.png";
+
         public PDFGenerate()
         {
         }
@@ -48,7 +54,7 @@ namespace PerDiem
 
             // The logo is fetched over the network every time a report is built. If the fetch
             // fails, the exception escapes after the file has been created and before Close runs.
-            Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+            Uri uri = new Uri(LogoUrl);
             var gif = Image.GetInstance(uri);
             // Scales the downloaded logo to 24% of its pixel size so it sits as a small header.
             gif.ScalePercent(24f);
@@ -224,7 +230,7 @@ namespace PerDiem
             //Open the PDF document
             document.Open();
 
-            Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+            Uri uri = new Uri(LogoUrl);
             var gif = Image.GetInstance(uri);
             gif.ScalePercent(24f);
             document.Add(gif);
@@ -523,7 +529,7 @@ namespace PerDiem
             //Open the PDF document
             document.Open();
 
-            Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+            Uri uri = new Uri(LogoUrl);
             var gif = Image.GetInstance(uri);
             gif.ScalePercent(24f);
             document.Add(gif);
@@ -759,7 +765,7 @@ namespace PerDiem
                 //Open the PDF document
                 document.Open();
 
-                Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+                Uri uri = new Uri(LogoUrl);
                 var gif = Image.GetInstance(uri);
                 gif.ScalePercent(24f);
                 document.Add(gif);
@@ -923,7 +929,7 @@ namespace PerDiem
                 //Open the PDF document
                 document.Open();
 
-                Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+                Uri uri = new Uri(LogoUrl);
                 var gif = Image.GetInstance(uri);
                 gif.ScalePercent(24f);
                 document.Add(gif);
@@ -1201,7 +1207,7 @@ namespace PerDiem
                 //Open the PDF document
                 document.Open();
 
-                Uri uri = new Uri("https://www.galvivo.gov/sites/galvivo.gov/templates/resources/images/nav-logo.png");
+                Uri uri = new Uri(LogoUrl);
                 var gif = Image.GetInstance(uri);
                 gif.ScalePercent(24f);
                 document.Add(gif);
@@ -1407,6 +1413,18 @@ namespace PerDiem
                 document.Add(titleBold6);
                 document.Close();
             }
+        }
+    }
+
+    /// <summary>
+    /// The LGPL port's Phrase takes only elements, so a string is added as a Chunk in the
+    /// phrase's own font.
+    /// </summary>
+    static class PhraseExtensions
+    {
+        public static bool Add(this Phrase phrase, string text)
+        {
+            return phrase.Add(new Chunk(text, phrase.Font));
         }
     }
 }

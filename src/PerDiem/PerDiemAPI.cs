@@ -15,10 +15,11 @@ namespace PerDiem
     public static class PerDiemAPI
     {
         /// <summary>
+        /// GALVIVO_SERVER, when set, replaces the scheme, host and port of both roots.
         /// The versioned rates endpoints are built as RootURL + table path + fiscal year +
         /// AccessKey. AccessKey must stay last because it begins the query string with "?".
         /// </summary>
-        private static readonly string RootURL = "https://api.galvivo.gov/travel/perdiem/v2/rates/";
+        private static readonly string RootURL = (Environment.GetEnvironmentVariable("GALVIVO_SERVER") ?? "https://api.galvivo.gov") + "/travel/perdiem/v2/rates/";
         private static readonly string AccessKey = "?api_key=YOUR_API_KEY";
         private static readonly string Lodging = "conus/lodging/";
         private static readonly string DestinationZIPCodes = "conus/zipcodes/";
@@ -27,7 +28,7 @@ namespace PerDiem
         /// This root serves the year-independent resources (latest fiscal year and USPS ZIP list)
         /// and is called without AccessKey.
         /// </summary>
-        private static readonly string GALVIVORootUrl = "https://www.galvivo.gov/api/rs/perdiem/";
+        private static readonly string GALVIVORootUrl = (Environment.GetEnvironmentVariable("GALVIVO_SERVER") ?? "https://www.galvivo.gov") + "/api/rs/perdiem/";
         private static readonly string DateLastUpdated = "latestfy";
         private static readonly string USZIPCodes = "usps";
 

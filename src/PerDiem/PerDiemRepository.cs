@@ -683,11 +683,11 @@ namespace PerDiem
                             var places = dbConn.Query<CityStateCounty>("select distinct city, county, state, zip from usps where city like ? order by city, state limit 50", partialName);
                             var finalList = new List<CityStateCounty>();
                             var finalListCheck = new List<string>();
-                            foreach (var value in places)
+                            foreach (var place in places)
                             {
                                 // Only the first rate per ZIP is kept. The state filter keeps ZIPs
                                 // that straddle states tied to the state of the usps row.
-                                rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID and p.FiscalYear=r.FiscalYear where p.Zip=? and r.State=? and p.FiscalYear=?", value.Zip, value.State, fYear);
+                                rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID and p.FiscalYear=r.FiscalYear where p.Zip=? and r.State=? and p.FiscalYear=?", place.Zip, place.State, fYear);
                                 if (rates.Count > 0)
                                 {
                                     partialMatches.Add(rates[0]);
@@ -919,9 +919,9 @@ namespace PerDiem
                             // Four words are read as a three-word name plus a state, or as a
                             // four-word name.
                             var places = dbConn.Query<CityStateCounty>("select distinct city, county, state, zip from usps where (city like ? and state like ?) or (city like ?) order by city, state limit 50", possibles[0] + " " + possibles[1] + " " + possibles[2], possibles[3], possibles[0] + " " + possibles[1] + " " + possibles[2] + " " + possibles[3]);
-                            foreach (var value in places)
+                            foreach (var place in places)
                             {
-                                rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID and p.FiscalYear=r.FiscalYear where p.Zip=? and r.State=? and r.FiscalYear=?", value.Zip, value.State, fYear);
+                                rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID and p.FiscalYear=r.FiscalYear where p.Zip=? and r.State=? and r.FiscalYear=?", place.Zip, place.State, fYear);
                                 if (rates.Count > 0)
                                 {
                                     partialMatches.Add(rates[0]);

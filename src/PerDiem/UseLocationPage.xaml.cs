@@ -6,7 +6,6 @@ using System.Net;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 using PerDiem.Services;
-using PerDiem.Enums;
 
 namespace PerDiem
 {
@@ -2281,6 +2280,33 @@ namespace PerDiem
             }
 
             else return null;
+        }
+        /// <summary>
+        /// Asks for a line of text on a modal page. Gives the text on OK and null when the page
+        /// is dismissed with Cancel.
+        /// </summary>
+        public static Task<string> InputBox(INavigation navigation)
+        {
+            TaskCompletionSource<string> result = new TaskCompletionSource<string>();
+            Entry input = new Entry { Placeholder = "Email subject" };
+            Button ok = new Button { Text = "OK" };
+            Button cancel = new Button { Text = "Cancel" };
+            ContentPage page = new ContentPage
+            {
+                Content = new StackLayout { Padding = 20, Children = { new Label { Text = "Enter a subject" }, input, ok, cancel } }
+            };
+            ok.Clicked += async (sender, e) =>
+            {
+                await navigation.PopModalAsync();
+                result.SetResult(input.Text ?? "");
+            };
+            cancel.Clicked += async (sender, e) =>
+            {
+                await navigation.PopModalAsync();
+                result.SetResult(null);
+            };
+            navigation.PushModalAsync(page);
+            return result.Task;
         }
         #endregion Location Services
         protected override async void OnAppearing()

@@ -1,0 +1,11 @@
+using System;
+
+namespace PerDiem
+{
+    /// <summary>
+    /// Arguments of a finished download.
+    /// </summary>
+    public class DownloadEventArgs : EventArgs
+    {
+    }
+}
