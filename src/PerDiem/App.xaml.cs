@@ -154,8 +154,16 @@ namespace PerDiem
 
         }
 
+        /// <summary>
+        /// A start after the first, with a session recorded, shows what is new until its button
+        /// stores PresentedNewFeatures.
+        /// </summary>
         protected override void OnStart()
         {
+            if (PerDiemRepo.GetSession() > 0 && Preferences.Get("PresentedNewFeatures", "") != "True")
+            {
+                MainPage.Navigation.PushModalAsync(new NewStuffPage());
+            }
         }
         protected override void OnSleep()
         {

@@ -2135,6 +2135,10 @@ namespace PerDiem
                         CityStateCounty currentLocation_cityStateCounty = new CityStateCounty { City = currentLocation.City.ToUpper(), 
                             State = currentLocation.State.ToUpper(), County = currentLocation.County, 
                             DestinationID = currentLocation.DestinationID };
+                        // The location button of SearchPage runs this on a page that is never
+                        // shown, and the shown page has dropped its CurrentLocationSet
+                        // subscription while SearchPage covers it, so the destination is set here.
+                        App.CurrentDestination = currentLocation;
                         SearchPage locmessage = new SearchPage();
                         List<string> RecentsList = new List<string>();
 

@@ -61,8 +61,8 @@ namespace TextDevice
 
             for (string line; Idle() && (line = input.ReadLine()) != null;)
             {
-                line = line.Trim();
-                if (line.Length == 0)
+                line = line.TrimEnd('\r');
+                if (string.IsNullOrWhiteSpace(line))
                     continue;
                 Console.WriteLine("> " + line);
                 if (line == "quit")

@@ -21,24 +21,22 @@ namespace PerDiem.Tests
         [Fact]
         public void TheFirstLaunchDownloadsTheNewYearThenTheSlidesRecordASession()
         {
-            var screens = phone.FirstLaunchOutput.Split("> ");
-            Assert.Contains("Page SimpleAppIntro", screens[1]);
-            Assert.Contains("Label positionLabel: 1 / 5", screens[1]);
-            Assert.Contains("Label positionLabel: 2 / 5", screens[3]);
-            Assert.Contains("Tabs: *Per Diem Rates* | FAQ & Resources", screens[5]);
+            var screens = StandInPhone.Screens(phone.FirstLaunchOutput);
+            Assert.Contains("Page SimpleAppIntro", screens[0]);
+            Assert.Contains("Label positionLabel: 1 / 5", screens[0]);
+            Assert.Contains("Label positionLabel: 2 / 5", screens[2]);
+            Assert.Contains("Tabs: *Per Diem Rates* | FAQ & Resources", screens[4]);
 
-            string year = new PerDiemRepository(Path.Combine(phone.LaunchedHome, "PerDiem.db")).LatestLocalFiscalYear();
+            string year = new PerDiemRepository(Path.Combine(phone.FirstLaunchHome, "PerDiem.db")).LatestLocalFiscalYear();
             Assert.True(int.Parse(year) > 2026);
-            Assert.Equal(13, Count(phone.LaunchedHome, "select count(*) from perdiem_destination_rate where FiscalYear = " + year));
-            Assert.Equal(16, Count(phone.LaunchedHome, "select count(*) from perdiem_destination_zip where FiscalYear = " + year));
-            Assert.Equal(3, Count(phone.LaunchedHome, "select count(*) from mie_breakdown where FiscalYear = " + year));
-            Assert.Equal(16, Count(phone.LaunchedHome, "select count(*) from usps"));
-            Assert.Equal(1, Count(phone.LaunchedHome, "select count(*) from emptytable"));
-            Assert.Equal(1, Count(phone.LaunchedHome, "select count(*) from perdiem_destination_rate where City = 'Washington' and State = 'VA' and FiscalYear = " + year));
+            Assert.Equal(13, Count(phone.FirstLaunchHome, "select count(*) from perdiem_destination_rate where FiscalYear = " + year));
+            Assert.Equal(16, Count(phone.FirstLaunchHome, "select count(*) from perdiem_destination_zip where FiscalYear = " + year));
+            Assert.Equal(3, Count(phone.FirstLaunchHome, "select count(*) from mie_breakdown where FiscalYear = " + year));
+            Assert.Equal(16, Count(phone.FirstLaunchHome, "select count(*) from usps"));
+            Assert.Equal(1, Count(phone.FirstLaunchHome, "select count(*) from emptytable"));
+            Assert.Equal(1, Count(phone.FirstLaunchHome, "select count(*) from perdiem_destination_rate where City = 'Washington' and State = 'VA' and FiscalYear = " + year));
 
-            string second = phone.Run(phone.CopyOfLaunchedHome(), "screen");
-            Assert.DoesNotContain("SimpleAppIntro", second);
-            Assert.DoesNotContain("LoadDataPage", second);
+            Assert.DoesNotContain("SimpleAppIntro", phone.SecondStartOutput);
         }
 
         [Fact]

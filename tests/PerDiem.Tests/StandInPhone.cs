@@ -25,23 +25,35 @@ namespace PerDiem.Tests
             server = Start("GalvivoApi.dll", port.ToString(), new Dictionary<string, string>());
             server.StandardOutput.ReadLine();
             Server = "http://127.0.0.1:" + port;
-            FirstLaunchOutput = Run(LaunchedHome = NewHome(), "screen\ntap nextButton\nscreen\ntap skipButton\nscreen");
+            FirstLaunchOutput = Run(FirstLaunchHome = NewHome(), "screen\ntap nextButton\nscreen\ntap skipButton\nscreen");
+            LaunchedHome = Copy(FirstLaunchHome);
+            SecondStartOutput = Run(LaunchedHome, "screen\ntap continueButton\nscreen");
         }
 
         public string Server { get; }
 
         /// <summary>A device home after the first launch, with its download and a session.</summary>
-        public string LaunchedHome { get; }
+        public string FirstLaunchHome { get; }
 
         public string FirstLaunchOutput { get; }
+
+        /// <summary>FirstLaunchHome after a second start, which showed what is new once.</summary>
+        public string LaunchedHome { get; }
+
+        public string SecondStartOutput { get; }
+
+        /// <summary>What each command printed, by the command's place in the input.</summary>
+        public static string[] Screens(string output) => ("\n" + output).Split("\n> ")[1..];
 
         public static string NewHome() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "perdiem-device-" + Guid.NewGuid())).FullName;
 
         /// <summary>A copy of LaunchedHome, so each test starts from the same device.</summary>
-        public string CopyOfLaunchedHome()
+        public string CopyOfLaunchedHome() => Copy(LaunchedHome);
+
+        static string Copy(string from)
         {
             string home = NewHome();
-            foreach (var file in Directory.GetFiles(LaunchedHome))
+            foreach (var file in Directory.GetFiles(from))
                 File.Copy(file, Path.Combine(home, Path.GetFileName(file)));
             return home;
         }
