@@ -154,9 +154,9 @@ namespace PerDiem
                     decimal monthly_per_night = Convert.ToDecimal(pair.Value.ToString());
                     body += "<td>$" + String.Format("{0:n}", monthly_per_night) + "</td>";
 
-                    // Shows one more than the stored night count. This table must be built before
-                    // the M&IE loop below, which lowers the stored count for the first month.
-                    body += "<td>" + (data.nightsByMonthPDF[pair.Key] + 1) + "</td>";
+                    // nightsByMonthPDF holds full days, so the first month's nights also count the
+                    // first day.
+                    body += "<td>" + (data.nightsByMonthPDF[pair.Key] + (pair.Key == data.mieByMonthPDF.First().Key ? 1 : 0)) + "</td>";
 
                     decimal monthly_total = Convert.ToDecimal(data.lodgingTotalByMonthPDF[pair.Key].ToString());
                     body += "<td>$" + String.Format("{0:n}", monthly_total) + "</td></tr>";
@@ -186,19 +186,10 @@ namespace PerDiem
                     string name_pair = allowance_pair.Key;
                     short value_pair = allowance_pair.Value;
 
-                    // Only the first month in enumeration order is reduced by one, because its
-                    // first day already has its own row above. This changes nightsByMonthPDF on
-                    // the passed object, so building this body twice lowers the count twice.
-                    if (data.mieByMonthPDF.First().Key == name_pair)
-                    {
-                        data.nightsByMonthPDF[allowance_pair.Key] -= 1;
-                    }
-
                     //monthly m&ie
                     int monthly_mie = value_pair * data.nightsByMonthPDF[allowance_pair.Key];
 
-                    // A one-night first month reaches zero, and a first month with no stored
-                    // nights drops below zero here. The day count shown is clamped to 0.
+                    // The day count shown is clamped to 0.
                     if (data.nightsByMonthPDF[allowance_pair.Key] < 0)
                     {
                         data.nightsByMonthPDF[allowance_pair.Key] = 0;

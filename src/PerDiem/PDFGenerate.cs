@@ -216,9 +216,9 @@ namespace PerDiem
         }
 
         /// <summary>
-        /// Writes the date range report to filePath. The full-day section changes
-        /// data.nightsByMonthPDF as it runs, so this data should not be reused for another report
-        /// without reloading those counts.
+        /// Writes the date range report to filePath. data.nightsByMonthPDF holds the full days of
+        /// each month, as the date range tab counts them: the nights, less the first day in the
+        /// first month.
         /// </summary>
         public void GenerateDateRangeDocOnly(String filePath,  UseLocationPage data)
         {
@@ -288,9 +288,8 @@ namespace PerDiem
                 decimal lodgingPrice = Convert.ToDecimal(kvp.Value.ToString());
                 table.AddCell("$" + string.Format("{0:n}", lodgingPrice));
 
-                // The cell shows the stored count plus one and leaves the stored value unchanged.
-                // A stored 4 prints as "5".
-                table.AddCell((string)(data.nightsByMonthPDF[kvp.Key] + 1).ToString());
+                // The first month's nights also count the first day.
+                table.AddCell((string)(data.nightsByMonthPDF[kvp.Key] + (kvp.Key == data.mieByMonthPDF.First().Key ? 1 : 0)).ToString());
 
                 decimal lodgingTotal = Convert.ToDecimal(data.lodgingTotalByMonthPDF[kvp.Key].ToString());
                 table.AddCell("$" + string.Format("{0:n}", lodgingTotal));
@@ -334,21 +333,12 @@ namespace PerDiem
             table2.AddCell("1");
             table2.AddCell("$" + string.Format("{0:n}", value1));
 
-            // Only the entry that comes first in mieByMonthPDF gets its night count lowered by
-            // one. For that month the nights figure counts the first travel day, which this table
-            // shows on its own row. If the dictionary is empty, no full-day rows are written.
+            // If the dictionary is empty, no full-day rows are written.
             foreach (KeyValuePair<string, short> kvp in data.mieByMonthPDF)
             {
                 var Key = kvp.Key;
                 var Value = kvp.Value;
 
-                var MIEKeyValue = data.mieByMonthPDF.First();
-                if (MIEKeyValue.Key == Key)
-                {
-                    // This decrement writes back into data.nightsByMonthPDF. A later reader of the
-                    // same data, or a second call, sees the lowered count.
-                    data.nightsByMonthPDF[kvp.Key]--;
-                }
                 // The total is taken before the count is clamped. With a rate of 59 and a count of
                 // -1 it becomes -59, and the check below resets it to 0.
                 int total_by_meal = Value * (data.nightsByMonthPDF[kvp.Key]);
@@ -359,8 +349,7 @@ namespace PerDiem
 
                 decimal mieFullDayValue = Convert.ToDecimal(Value.ToString());
                 table2.AddCell("$" + string.Format("{0:n}", mieFullDayValue));
-                // A count can go below zero after the decrement when the first month had no
-                // nights. It is clamped so the table never shows a negative number of days.
+                // The count is clamped so the table never shows a negative number of days.
                 if (data.nightsByMonthPDF[kvp.Key] < 0)
                 {
                     data.nightsByMonthPDF[kvp.Key] = 0;
@@ -982,8 +971,8 @@ namespace PerDiem
                     decimal lodgingPrice = Convert.ToDecimal(kvp.Value.ToString());
                     table.AddCell("$" + string.Format("{0:n}", lodgingPrice));
 
-                    // Shows the stored nights plus one, without changing the stored value.
-                    table.AddCell((data.nightsByMonthPDF[kvp.Key] + 1).ToString());
+                    // The first month's nights also count the first day.
+                    table.AddCell((data.nightsByMonthPDF[kvp.Key] + (kvp.Key == data.mieByMonthPDF.First().Key ? 1 : 0)).ToString());
 
                     decimal lodgingTotal = Convert.ToDecimal(data.lodgingTotalByMonthPDF[kvp.Key].ToString());
                     table.AddCell("$" + string.Format("{0:n}", lodgingTotal));
@@ -1025,18 +1014,11 @@ namespace PerDiem
                 table2.AddCell("1");
                 table2.AddCell("$" + string.Format("{0:n}", value1));
 
-                // As in the file-path version, the first entry's night count in data is lowered by
-                // one and the change stays in data after this method returns.
                 foreach (KeyValuePair<String, short> kvp in data.mieByMonthPDF)
                 {
                     var Key = kvp.Key;
                     var Value = kvp.Value;
 
-                    var MIEKeyValue = data.mieByMonthPDF.First();
-                    if (MIEKeyValue.Key == Key)
-                    {
-                        data.nightsByMonthPDF[kvp.Key]--;
-                    }
                     // Taken before clamping, so a negative count gives a negative total that is
                     // then reset to 0.
                     int total_by_meal = Value * (data.nightsByMonthPDF[kvp.Key]);

@@ -117,6 +117,9 @@ namespace PerDiem
             DateRangeEnd = null;
             MonthLabel.Text = longMonth[SearchDate.Month] + " " + SearchDate.Year;
             FiscalYearLabel.Text = "FY " + CalendarDateToFiscalYear(SearchYear);
+            // The dates are back at today's month, so the arrows show again; OnAppearing hides
+            // the forward ones that would pass the local data.
+            DecreaseMonth.IsVisible = IncreaseMonth.IsVisible = DecreaseFiscalYear.IsVisible = IncreaseFiscalYear.IsVisible = true;
             await Navigation.PushAsync(new SearchPage(CalendarDateToFiscalYear(SearchDate)));
         }
 
@@ -130,6 +133,9 @@ namespace PerDiem
             DateRangeEnd = null;
             MonthLabel.Text = longMonth[SearchDate.Month] + " " + SearchDate.Year;
             FiscalYearLabel.Text = "FY " + CalendarDateToFiscalYear(SearchYear);
+            // The dates are back at today's month, so the arrows show again; OnAppearing hides
+            // the forward ones that would pass the local data.
+            DecreaseMonth.IsVisible = IncreaseMonth.IsVisible = DecreaseFiscalYear.IsVisible = IncreaseFiscalYear.IsVisible = true;
             await Navigation.PushAsync(new SearchPage(CalendarDateToFiscalYear(SearchDate)));
 
         }

@@ -29,6 +29,11 @@ namespace TextDevice
         /// </summary>
         public static void Run(Func<Application> createApp, TextReader input)
         {
+            // An app's home on a phone is its own folder, with a Documents folder in it.
+            string home = Xamarin.Essentials.FileSystem.AppDataDirectory;
+            Environment.SetEnvironmentVariable("DEVICE_HOME", home);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
             ui = new UiThread();
             Device.PlatformServices = new PlatformServices(ui);
             Device.Info = new ScreenInfo();

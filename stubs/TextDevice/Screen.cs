@@ -38,6 +38,9 @@ namespace TextDevice
             return names;
         }
 
+        static bool Shown(Element element) =>
+            element == null || element is Page || (element is not VisualElement { IsVisible: false } && Shown(element.Parent));
+
         static bool Tappable(Element element) =>
             element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
@@ -124,10 +127,10 @@ namespace TextDevice
             }
         }
 
-        /// <summary>The element of page with this x:Name, or else the first visible one with this text.</summary>
+        /// <summary>The shown element of page with this x:Name, or else the first one with this text.</summary>
         public static Element Find(Page page, string target)
         {
-            var named = Names(page).FirstOrDefault(pair => pair.Value == target).Key;
+            var named = Names(page).FirstOrDefault(pair => pair.Value == target && Shown(pair.Key)).Key;
             if (named != null)
                 return named;
             return Visible(page).FirstOrDefault(element => Text(element) == target
