@@ -64,8 +64,13 @@ namespace TextDevice
                 Reconcile();
             }, null);
 
-            for (string line; Idle() && (line = input.ReadLine()) != null;)
+            while (true)
             {
+                if (!ui.WaitIdle(IdleTimeout))
+                    Console.WriteLine("BUSY: the app did not become idle");
+                string line = input.ReadLine();
+                if (line == null)
+                    break;
                 line = line.TrimEnd('\r');
                 if (string.IsNullOrWhiteSpace(line))
                     continue;
@@ -73,20 +78,11 @@ namespace TextDevice
                 if (line == "quit")
                     break;
                 if (line.StartsWith("wait ", StringComparison.Ordinal))
-                {
                     Thread.Sleep(int.Parse(line.Substring(5), CultureInfo.InvariantCulture));
-                    continue;
-                }
-                ui.Send(_ => Execute(line), null);
+                else
+                    ui.Send(_ => Execute(line), null);
             }
             Console.Out.Flush();
-        }
-
-        static bool Idle()
-        {
-            if (!ui.WaitIdle(IdleTimeout))
-                Console.WriteLine("BUSY: the app did not become idle");
-            return true;
         }
 
         static void Execute(string line)

@@ -54,10 +54,10 @@ namespace Xam.Plugin.SimpleAppIntro
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            Style(skipButton, SkipText, SkipButtonBackgroundColor, SkipButtonTextColor);
+            StyleButton(skipButton, SkipText, SkipButtonBackgroundColor, SkipButtonTextColor);
             skipButton.ImageSource = SkipButtonImage;
-            Style(nextButton, NextText, NextButtonBackgroundColor, NextButtonTextColor);
-            Style(doneButton, DoneText, DoneButtonBackgroundColor, DoneButtonTextColor);
+            StyleButton(nextButton, NextText, NextButtonBackgroundColor, NextButtonTextColor);
+            StyleButton(doneButton, DoneText, DoneButtonBackgroundColor, DoneButtonTextColor);
             positionLabel.TextColor = ToColor(BarColor);
             ShowSlide(position);
         }
@@ -104,7 +104,7 @@ namespace Xam.Plugin.SimpleAppIntro
             return view;
         }
 
-        static void Style(Button button, string text, string backgroundColor, string textColor)
+        static void StyleButton(Button button, string text, string backgroundColor, string textColor)
         {
             button.Text = text;
             button.BackgroundColor = ToColor(backgroundColor);
