@@ -80,17 +80,17 @@ namespace Xam.Plugin.SimpleAppIntro
         static View CreateSlideView()
         {
             var title = new Label { HorizontalTextAlignment = TextAlignment.Center };
-            title.SetBinding(Label.TextProperty, "Config.Title");
             var description = new Label { HorizontalTextAlignment = TextAlignment.Center };
-            description.SetBinding(Label.TextProperty, "Config.Description");
             var image = new Image { Aspect = Aspect.AspectFit };
-            image.SetBinding(Image.SourceProperty, "Config.Image");
             var view = new StackLayout { Children = { image, title, description } };
             view.BindingContextChanged += (sender, e) =>
             {
                 if (view.BindingContext is Slide slide)
                 {
                     var config = slide.Config;
+                    title.Text = config.Title;
+                    description.Text = config.Description;
+                    image.Source = config.Image;
                     view.BackgroundColor = ToColor(config.BackgroundColor);
                     image.BackgroundColor = ToColor(config.ImageBackgroundColor);
                     title.TextColor = ToColor(config.TitleColor);
