@@ -11,22 +11,11 @@ namespace TextDevice
 {
     static class Screen
     {
-        public static IEnumerable<Element> Descendants(Element element)
-        {
-            foreach (var child in ((IElementController)element).LogicalChildren)
-            {
-                if (child is Page)
-                    continue;
-                yield return child;
-                foreach (var descendant in Descendants(child))
-                    yield return descendant;
-            }
-        }
-
-        static IEnumerable<Element> Visible(Element element) =>
+        /// <summary>The elements under element, in order, leaving out pages and, if asked, hidden subtrees.</summary>
+        public static IEnumerable<Element> Descendants(Element element, bool visibleOnly = false) =>
             ((IElementController)element).LogicalChildren
-                .Where(child => child is not Page && (child is not VisualElement view || view.IsVisible))
-                .SelectMany(child => Visible(child).Prepend(child));
+                .Where(child => child is not Page && (!visibleOnly || child is not VisualElement { IsVisible: false }))
+                .SelectMany(child => Descendants(child, visibleOnly).Prepend(child));
 
         static Dictionary<Element, string> Names(Page page)
         {
@@ -120,7 +109,7 @@ namespace TextDevice
                 var texts = cell switch
                 {
                     TextCell text => new[] { text.Text, text.Detail },
-                    ViewCell view => Visible(view.View).Prepend(view.View).Select(Text),
+                    ViewCell view => Descendants(view.View, true).Prepend(view.View).Select(Text),
                     _ => new[] { item.ToString() }
                 };
                 Console.WriteLine(new string(' ', 2 * depth) + row++ + ": " + string.Join(" | ", texts.Where(text => !string.IsNullOrEmpty(text))));
@@ -133,7 +122,7 @@ namespace TextDevice
             var named = Names(page).FirstOrDefault(pair => pair.Value == target && Shown(pair.Key)).Key;
             if (named != null)
                 return named;
-            return Visible(page).FirstOrDefault(element => Text(element) == target
+            return Descendants(page, true).FirstOrDefault(element => Text(element) == target
                 || (element as Entry)?.Placeholder == target || (element as SearchBar)?.Placeholder == target);
         }
 
