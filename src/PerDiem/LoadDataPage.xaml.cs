@@ -34,6 +34,9 @@ namespace PerDiem
             try
             {
                 apiReturn = await PerDiemAPI.GetLastUpdateDate();
+                // A failed call comes back without Data and ends the same way.
+                if (apiReturn.Data == null)
+                    throw new HttpRequestException(apiReturn.Error);
             }
             catch (Exception ex)
             {
@@ -63,10 +66,10 @@ namespace PerDiem
             List<LastUpdated> lastUpdateds = await LastUpdateDate();
             // Set the Date Last Checked for Updates
             Preferences.Set("DateLastPhonedHome", DateTime.Today);
-            // Only the first entry is compared. Either a higher server FY or a newer Updated
-            // triggers the download, so an FY one above local downloads even with an older
-            // Updated.
-            if ((short.Parse(lastUpdateds[0].FY) > short.Parse(App.LatestLocalFiscalYear)) || DateTime.Parse(lastUpdateds[0].Updated) > App.LocalDataDate)
+            // Only the first entry is compared, and an empty list downloads nothing. Either a
+            // higher server FY or a newer Updated triggers the download, so an FY one above local
+            // downloads even with an older Updated.
+            if (lastUpdateds != null && lastUpdateds.Count > 0 && ((short.Parse(lastUpdateds[0].FY) > short.Parse(App.LatestLocalFiscalYear)) || DateTime.Parse(lastUpdateds[0].Updated) > App.LocalDataDate))
             {
                 // create a slight visual delay on the progress marker in order shos the Per Diem Data Downloading message
                 await Task.Delay(4005);

@@ -38,13 +38,14 @@ namespace PerDiem
             // All four fields start null; a successful call sets only Data.
             APIReturn _return = new APIReturn(null, null, null, null);
             HttpClient client = new HttpClient();
-
-            //CALL API
-            HttpResponseMessage response = await client.GetAsync(GALVIVORootUrl + DateLastUpdated);
+            HttpResponseMessage response = null;
             string json = null;
-
+            
             try
             {
+                //CALL API
+                response = await client.GetAsync(GALVIVORootUrl + DateLastUpdated);
+
                 // A 204 has no body to read or parse, so only the spaced status name is reported
                 // and Data stays null.
                 if (response.StatusCode.ToString() != "NoContent")
@@ -74,14 +75,23 @@ namespace PerDiem
                     _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 // The body read above is parsed as a BadRequest so the server's message and
-                // details reach the caller alongside the spaced status name.
-                BadRequest returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
-                _return.Message = returnObject.Message;
-                _return.Details = returnObject.Details;
+                // details reach the caller alongside the spaced status name. A request that got no
+                // response reports the exception's message, and a body that is empty or not JSON
+                // leaves Message and Details null.
+                BadRequest returnObject = null;
+                try
+                {
+                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+                }
+                catch
+                {
+                }
+                _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
+                _return.Message = returnObject?.Message;
+                _return.Details = returnObject?.Details;
             }
 
             return _return;
@@ -96,12 +106,14 @@ namespace PerDiem
             APIReturn _return = new APIReturn(null, null, null, null);
             HttpClient client = new HttpClient();
             
-            //CALL API
-            HttpResponseMessage response = await client.GetAsync(RootURL + Lodging + fYear + AccessKey);
+            HttpResponseMessage response = null;
             string json = null;
             
             try
             {
+                //CALL API
+                response = await client.GetAsync(RootURL + Lodging + fYear + AccessKey);
+
                 // A 204 has no body to read or parse, so only the spaced status name is reported
                 // and Data stays null.
                 if (response.StatusCode.ToString() != "NoContent")
@@ -129,12 +141,19 @@ namespace PerDiem
                     _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                BadRequest returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
-                _return.Message = returnObject.Message;
-                _return.Details = returnObject.Details;
+                BadRequest returnObject = null;
+                try
+                {
+                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+                }
+                catch
+                {
+                }
+                _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
+                _return.Message = returnObject?.Message;
+                _return.Details = returnObject?.Details;
             }
 
             return _return;
@@ -148,12 +167,14 @@ namespace PerDiem
         {
             APIReturn _return = new APIReturn(null, null, null, null);
             HttpClient client = new HttpClient();
-            //CALL API
-            HttpResponseMessage response = await client.GetAsync(RootURL + DestinationZIPCodes + fYear + AccessKey);
+            HttpResponseMessage response = null;
             string json = null;
             
             try
             {
+                //CALL API
+                response = await client.GetAsync(RootURL + DestinationZIPCodes + fYear + AccessKey);
+
                 // A 204 has no body to read or parse, so only the spaced status name is reported
                 // and Data stays null.
                 if (response.StatusCode.ToString() != "NoContent")
@@ -179,12 +200,19 @@ namespace PerDiem
                     _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                BadRequest returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
-                _return.Message = returnObject.Message;
-                _return.Details = returnObject.Details;
+                BadRequest returnObject = null;
+                try
+                {
+                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+                }
+                catch
+                {
+                }
+                _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
+                _return.Message = returnObject?.Message;
+                _return.Details = returnObject?.Details;
             }
 
             return _return;
@@ -198,12 +226,14 @@ namespace PerDiem
             APIReturn _return = new APIReturn(null, null, null, null);
             HttpClient client = new HttpClient();
             
-            //CALL API
-            HttpResponseMessage response = await client.GetAsync(RootURL + MealsAndIncidentals + fYear + AccessKey);
+            HttpResponseMessage response = null;
             string json = null;
             
             try
             {
+                //CALL API
+                response = await client.GetAsync(RootURL + MealsAndIncidentals + fYear + AccessKey);
+
                 // A 204 has no body to read or parse, so only the spaced status name is reported
                 // and Data stays null.
                 if (response.StatusCode.ToString() != "NoContent")
@@ -229,12 +259,19 @@ namespace PerDiem
                     _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                BadRequest returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
-                _return.Message = returnObject.Message;
-                _return.Details = returnObject.Details;
+                BadRequest returnObject = null;
+                try
+                {
+                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+                }
+                catch
+                {
+                }
+                _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
+                _return.Message = returnObject?.Message;
+                _return.Details = returnObject?.Details;
             }
 
             return _return;
@@ -247,12 +284,14 @@ namespace PerDiem
         {
             APIReturn _return = new APIReturn(null, null, null, null);
             HttpClient client = new HttpClient();
-            //CALL API
-            HttpResponseMessage response = await client.GetAsync(GALVIVORootUrl + USZIPCodes);
+            HttpResponseMessage response = null;
             string json = null;
             
             try
             {
+                //CALL API
+                response = await client.GetAsync(GALVIVORootUrl + USZIPCodes);
+
                 // A 204 has no body to read or parse, so only the spaced status name is reported
                 // and Data stays null.
                 if (response.StatusCode.ToString() != "NoContent")
@@ -278,12 +317,19 @@ namespace PerDiem
                     _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                BadRequest returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                _return.Error = Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
-                _return.Message = returnObject.Message;
-                _return.Details = returnObject.Details;
+                BadRequest returnObject = null;
+                try
+                {
+                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+                }
+                catch
+                {
+                }
+                _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
+                _return.Message = returnObject?.Message;
+                _return.Details = returnObject?.Details;
             }
 
             return _return;

@@ -280,9 +280,17 @@ namespace PerDiem
         public virtual PerDiemDestinationZip GetDestinationIDByZip(string fYear, string ZIP)
         {
             // A ZIP may map to several destinations, and this takes whichever row comes first. No
-            // row makes the index throw, and the method has no catch of its own.
-            var DIDs = dbConn.Query<PerDiemDestinationZip>("select destinationid from perdiem_destination_zip where zip = ? and fiscalyear = ?", ZIP, fYear);
-            return DIDs[0];
+            // row makes the index throw, and the catch returns null.
+            try
+            {
+                var DIDs = dbConn.Query<PerDiemDestinationZip>("select destinationid from perdiem_destination_zip where zip = ? and fiscalyear = ?", ZIP, fYear);
+                return DIDs[0];
+            }
+            catch (Exception ex)
+            {
+                StatusMessage = string.Format("Error: {0}", ex.Message);
+                return null;
+            }
         }
 
         public PerDiemDestinationZip GetDistinctDestinationIDByZip(string fYear, string ZIP)
@@ -297,7 +305,7 @@ namespace PerDiem
         public PerDiemDestinationRate GetDestinationDetalsByZIP(string fYear, string ZIP)
         {
             PerDiemDestinationZip DID = GetDestinationIDByZip(fYear, ZIP);
-            PerDiemDestinationRate rate = GetDestinationDetailByID(fYear, DID.DestinationID);
+            PerDiemDestinationRate rate = GetDestinationDetailByID(fYear, DID?.DestinationID);
             return rate;
         }
 
@@ -411,9 +419,8 @@ namespace PerDiem
             try
             {
                 // A partial ZIP matches through LIKE, so callers supply any wildcard themselves.
-                // The join has no fiscal-year condition on the rate table, so rows from other
-                // years can appear and are reduced by the de-duplication below.
-                var rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID where p.Zip like ? and p.FiscalYear=?", partialZip, fYear);
+                // The join keeps the rate rows of the ZIPs' own fiscal year.
+                var rates = dbConn.Query<PerDiemDestinationRate>("select * from perdiem_destination_zip p join perdiem_destination_rate r on p.DestinationID=r.DestinationID and p.FiscalYear=r.FiscalYear where p.Zip like ? and p.FiscalYear=?", partialZip, fYear);
                 foreach (var chunk in rates)
                 {
                     chunk.CityState = chunk.City + ", " + chunk.State;
@@ -639,9 +646,7 @@ namespace PerDiem
                         }
                     case 3:
                         {
-                            // Unlike the other branches, this query has no fiscal-year filter, so
-                            // rows from every year may be returned.
-                            var rates = dbConn.Query<PerDiemDestinationRate>("select distinct city, county, state, DestinationID from perdiem_destination_rate where (city like ? and state like ?) or (city like ?) order by city, state", possibles[0] + " " + possibles[1], possibles[2], possibles[0] + " " + possibles[1] + " " + possibles[2]);
+                            var rates = dbConn.Query<PerDiemDestinationRate>("select distinct city, county, state, DestinationID from perdiem_destination_rate where ((city like ? and state like ?) or (city like ?)) and FiscalYear = ? order by city, state", possibles[0] + " " + possibles[1], possibles[2], possibles[0] + " " + possibles[1] + " " + possibles[2], fYear);
                             foreach (var chunk in rates)
                             {
                                 chunk.CityState = chunk.City + ", " + chunk.State;

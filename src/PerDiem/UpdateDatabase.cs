@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -15,7 +16,7 @@ namespace PerDiem
     {
         /// <summary>
         /// Inserts one PerDiemDestinationRate per returned row, tagged with fYear so
-        /// DeleteFiscalYear can later remove them. When Data is null nothing is inserted.
+        /// DeleteFiscalYear can later remove them. When Data is null the call's error is thrown.
         /// </summary>
         async static Task UpdateRatesByFY(string fYear)
         {
@@ -53,13 +54,19 @@ namespace PerDiem
                         });
                     }
                 }
+                else
+                {
+                    throw new HttpRequestException(returnObj.Error);
+                }
             }
             catch (Exception ex)
             {
-                // Exceptions are shown here and not rethrown, so the caller continues with the
-                // next step of the same transaction.
-                Page n = new Page();
+                // Exceptions are shown on the app's main page, since a page that is never shown
+                // holds its alert back, then rethrown so the caller rolls back the year's
+                // transaction.
+                Page n = Application.Current.MainPage;
                 await n.DisplayAlert("ERROR", ex.Message, "OK");
+                throw;
             }
         }
 
@@ -89,11 +96,16 @@ namespace PerDiem
                         });
                     }
                 }
+                else
+                {
+                    throw new HttpRequestException(returnObj.Error);
+                }
             }
             catch (Exception ex)
             {
-                Page n = new Page();
+                Page n = Application.Current.MainPage;
                 await n.DisplayAlert("ERROR", ex.Message, "OK");
+                throw;
             }
         }
 
@@ -128,11 +140,16 @@ namespace PerDiem
                         });
                     }
                 }
+                else
+                {
+                    throw new HttpRequestException(returnObj.Error);
+                }
             }
             catch (Exception ex)
             {
-                Page n = new Page();
+                Page n = Application.Current.MainPage;
                 await n.DisplayAlert("ERROR", ex.Message, "OK");
+                throw;
             }
         }
 
@@ -163,11 +180,16 @@ namespace PerDiem
                         });
                     }
                 }
+                else
+                {
+                    throw new HttpRequestException(returnObj.Error);
+                }
             }
             catch (Exception ex)
             {
-                Page n = new Page();
+                Page n = Application.Current.MainPage;
                 await n.DisplayAlert("ERROR", ex.Message, "OK");
+                throw;
             }
         }
 
@@ -266,6 +288,9 @@ namespace PerDiem
                     {
                         //IF ERROR THEN UNDO SQL DB
                         App.PerDiemRepo.Rollback();
+                        // Later years wait for the next update, so none is stored past a
+                        // missing one.
+                        break;
                     }
                 }
                 else
@@ -310,6 +335,9 @@ namespace PerDiem
                     {
                         //IF ERROR THEN UNDO SQL DB
                         App.PerDiemRepo.Rollback();
+                        // Later years wait for the next update, so none is stored past a
+                        // missing one.
+                        break;
                     }
                 }
             }

@@ -2262,7 +2262,7 @@ namespace PerDiem
         }
 
         /// <summary>
-        /// This returns null both on a failed call, after showing the error, and when the API
+        /// This returns null when the call fails, after showing an exception, and when the API
         /// returns no data. Callers must handle null.
         /// </summary>
         private async Task<List<LastUpdated>> LastUpdateDate()
@@ -2367,7 +2367,7 @@ namespace PerDiem
                     // The check date is saved straight after the fetch, so the update check runs
                     // at most once per calendar day.
                     Preferences.Set("DateLastPhonedHome", DateTime.Today);
-                    if (short.Parse(DataToUpdate[0].FY) > short.Parse(App.LatestLocalFiscalYear) || DateTime.Parse(DataToUpdate[0].Updated) > App.LocalDataDate)
+                    if (DataToUpdate != null && DataToUpdate.Count > 0 && (short.Parse(DataToUpdate[0].FY) > short.Parse(App.LatestLocalFiscalYear) || DateTime.Parse(DataToUpdate[0].Updated) > App.LocalDataDate))
                     {
                         if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                         {

@@ -1,5 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using SQLite;
 using Xunit;
 
@@ -42,9 +47,45 @@ namespace PerDiem.Tests
         [Fact]
         public void AFirstLaunchWithTheServerDownEndsAfterTheAlert()
         {
-            string output = phone.Run(StandInPhone.NewHome(), "screen", new Dictionary<string, string> { ["GALVIVO_SERVER"] = "http://127.0.0.1:9" });
-            Assert.Contains("ALERT Data Download Required | Your Per Diem rates weren't downloaded when connected to the internet. Launch the app at least once when online. | OK", output);
-            Assert.DoesNotContain("> screen", output);
+            // The server unreachable, then a server that does not know the address.
+            foreach (string server in new[] { "http://127.0.0.1:9", phone.Server + "/missing" })
+            {
+                string output = phone.Run(StandInPhone.NewHome(), "screen", new Dictionary<string, string> { ["GALVIVO_SERVER"] = server });
+                Assert.Contains("ALERT Data Download Required | Your Per Diem rates weren't downloaded when connected to the internet. Launch the app at least once when online. | OK", output);
+                Assert.DoesNotContain("> screen", output);
+            }
+        }
+
+        [Fact]
+        public void AFailedDownloadLeavesTheYearAndTheZipListAsTheyWere()
+        {
+            // A server that names a new fiscal year, then answers each download with an empty 500.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+            listener.Stop();
+            http.Start();
+            Task.Run(async () =>
+            {
+                while (http.IsListening)
+                {
+                    var context = await http.GetContextAsync();
+                    if (context.Request.Url.AbsolutePath.EndsWith("/latestfy"))
+                        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("[{\"FY\":\"2027\",\"Updated\":\"2026-10-01\"}]"));
+                    else
+                        context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
+            });
+
+            string home = StandInPhone.NewHome();
+            string output = phone.Run(home, "screen", new Dictionary<string, string> { ["GALVIVO_SERVER"] = http.Prefixes.Single().TrimEnd('/') });
+            http.Stop();
+            Assert.Contains("ALERT ERROR | Internal Server Error | OK", output);
+            Assert.Contains("Label positionLabel: 1 / 5", output);
+            Assert.Equal(0, Count(home, "select count(*) from perdiem_destination_rate where FiscalYear = 2027"));
+            Assert.Equal(16, Count(home, "select count(*) from usps"));
         }
     }
 }

@@ -28,9 +28,17 @@ namespace PerDiem.Tests
             Assert.Equal("Denver, CO", rates[3].CityState);
         }
 
-        [Fact]
-        public void AZipPrefixFindsItsDestination()
+        /// <summary>The destinations of fiscal year 2025 where they differ: 920 under another name, Virginia Beach under another ID.</summary>
+        void StoreTheYearBefore()
         {
+            repository.InsertRate(new PerDiemDestinationRate { FiscalYear = "2025", DestinationID = "920", City = "Georgetown", State = "DC", County = "District of Columbia", Meals = "74" });
+            repository.InsertRate(new PerDiemDestinationRate { FiscalYear = "2025", DestinationID = "812", City = "Virginia Beach", State = "VA", County = "City of Virginia Beach", Meals = "74" });
+        }
+
+        [Fact]
+        public void AZipPrefixFindsItsDestinationInTheYearAsked()
+        {
+            StoreTheYearBefore();
             var rates = repository.GetDestinationByPartialZip("2026", "2000%");
             var washington = Assert.Single(rates);
             Assert.Equal("Washington, DC", washington.CityState);
@@ -38,8 +46,17 @@ namespace PerDiem.Tests
         }
 
         [Fact]
-        public void AMonthOutsideTheTwelveGivesNull()
+        public void AThreeWordNameFindsItsDestinationInTheYearAsked()
         {
+            StoreTheYearBefore();
+            var rates = repository.GetPartialCity("2026", "virginia beach va%");
+            Assert.Equal(new[] { "912" }, rates.Select(rate => rate.DestinationID));
+        }
+
+        [Fact]
+        public void LookupsOfWhatIsNotStoredGiveNull()
+        {
+            Assert.Null(repository.GetDestinationDetalsByZIP("2026", "99999"));
             Assert.Equal("199", repository.GetLodgingMealsByMonth("2026", "901", "dec").Lodging);
             Assert.Null(repository.GetLodgingMealsByMonth("2026", "901", "Meals"));
             Assert.Equal("Error: Invalid month", repository.StatusMessage);
