@@ -14,8 +14,8 @@ namespace PerDiem
         /// </summary>
         DateRange tripRange;
         /// <summary>
-        /// Keyed by fiscal year, one destination ID per year; Add throws if both selections carry
-        /// the same year.
+        /// Keyed by fiscal year, one destination ID per year; a second Accept sets the same keys
+        /// again.
         /// </summary>
         Dictionary<string, string> DIDsForEachYear = new Dictionary<string, string>();
 
@@ -79,8 +79,8 @@ namespace PerDiem
                 return;
             }
 
-            DIDsForEachYear.Add((startList.SelectedItem as PerDiemDestinationRate).FiscalYear, (startList.SelectedItem as PerDiemDestinationRate).DestinationID);
-            DIDsForEachYear.Add((endList.SelectedItem as PerDiemDestinationRate).FiscalYear, (endList.SelectedItem as PerDiemDestinationRate).DestinationID);
+            DIDsForEachYear[(startList.SelectedItem as PerDiemDestinationRate).FiscalYear] = (startList.SelectedItem as PerDiemDestinationRate).DestinationID;
+            DIDsForEachYear[(endList.SelectedItem as PerDiemDestinationRate).FiscalYear] = (endList.SelectedItem as PerDiemDestinationRate).DestinationID;
 
             DateRangeTabParams dateParams = new DateRangeTabParams(){ Dates = tripRange, IDsByYear = DIDsForEachYear };
 

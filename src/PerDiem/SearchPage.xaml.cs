@@ -108,7 +108,7 @@ namespace PerDiem
                         if (destinations.Count != 0)
                         {
                             List<PerDiemDestinationRate> destinations2 = App.PerDiemRepo.GetPartialCityUSPS2(fYear, search);
-                            destinations.Concat(destinations2);
+                            destinations = destinations.Concat(destinations2.Where(place => !destinations.Any(d => d.CityState == place.CityState))).ToList();
                         }
                         else
                         {
@@ -301,10 +301,19 @@ namespace PerDiem
             // The label text is the toggle state: "Add to Favorites" means the tap adds a
             // favorite, and the text flips for the next tap.
             bool toggleValue = l.Text == "Add to Favorites" ? true : false;
+            // Favorites are limited to three, as in Image_Tapped.
+            if (toggleValue && Convert.ToInt32(Preferences.Get("Favorites_Index", 0)) >= 3)
+            {
+                await DisplayAlert("Maximum Number of Favorites Added", "You have added the maximum number of favorites", "OK");
+                return;
+            }
 
             l.Text = l.Text == "Add to Favorites" ? "Remove from Favorites" : "Add to Favorites";
             l.IsVisible = false;
-            StoreFavorites(selectedItem, toggleValue);
+            if (toggleValue)
+                StoreFavorites(selectedItem, toggleValue);
+            else
+                RemoveFavorites(selectedItem, toggleValue);
             GetFavorites();
             favoritesList.IsVisible = true;
         }
@@ -355,16 +364,16 @@ namespace PerDiem
             CityStateCounty selectedItem = (CityStateCounty)((TappedEventArgs)e).Parameter;
             Label l = sender as Label;
 
-            l.IsVisible = false;
             // Favorites are limited to three. The count is read before adding.
             int itemCount = Convert.ToInt32(Preferences.Get("Favorites_Index",0));
             int newitemCount = itemCount+1;
-            // Each row gets 70 units of height, computed from the count after adding. For example,
-            // 2 existing favorites give 3 rows, so 210.
-            recentsList.HeightRequest = (35 * newitemCount) + (35 * newitemCount);
 
             if (itemCount<3)
             {
+                l.IsVisible = false;
+                // Each row gets 70 units of height, computed from the count after adding. For
+                // example, 2 existing favorites give 3 rows, so 210.
+                recentsList.HeightRequest = (35 * newitemCount) + (35 * newitemCount);
                 StoreFavorites(selectedItem, true);
                 GetFavorites();
                 favoritesList.IsVisible = true;

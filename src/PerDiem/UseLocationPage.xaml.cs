@@ -759,10 +759,9 @@ namespace PerDiem
             FiscalSearchYear = CalendarDateToFiscalYear(SearchYear);
 
 
-            // This throws if App.MonthCurrentDestination is null, for example when no destination
-            // has been set.
-            MonthLodgingMeals lodgingMeals = App.PerDiemRepo.GetLodgingMealsByMonth(FiscalSearchYear, App.MonthCurrentDestination.DestinationID, shortMonth[SearchDate.Month]);
-            MIEBreakdown MIEBreakdown = App.PerDiemRepo.GetMIEBreakdown(FiscalSearchYear, lodgingMeals.Meals);
+            // With no destination set, the lookups below give null and the breakdown stays empty.
+            MonthLodgingMeals lodgingMeals = App.PerDiemRepo.GetLodgingMealsByMonth(FiscalSearchYear, App.MonthCurrentDestination?.DestinationID, shortMonth[SearchDate.Month]);
+            MIEBreakdown MIEBreakdown = App.PerDiemRepo.GetMIEBreakdown(FiscalSearchYear, lodgingMeals?.Meals);
 
             UseLocation.breakdownpdf = MIEBreakdown;
             UseLocation.FiscalSearchYearpdf = FiscalSearchYear;
@@ -830,8 +829,8 @@ namespace PerDiem
             FiscalSearchYear = CalendarDateToFiscalYear(SearchYear);
 
 
-            MonthLodgingMeals lodgingMeals = App.PerDiemRepo.GetLodgingMealsByMonth(FiscalSearchYear, App.MonthCurrentDestination.DestinationID, shortMonth[SearchDate.Month]);
-            MIEBreakdown MIEBreakdown = App.PerDiemRepo.GetMIEBreakdown(FiscalSearchYear, lodgingMeals.Meals);
+            MonthLodgingMeals lodgingMeals = App.PerDiemRepo.GetLodgingMealsByMonth(FiscalSearchYear, App.MonthCurrentDestination?.DestinationID, shortMonth[SearchDate.Month]);
+            MIEBreakdown MIEBreakdown = App.PerDiemRepo.GetMIEBreakdown(FiscalSearchYear, lodgingMeals?.Meals);
 
             UseLocation.breakdownpdf = MIEBreakdown;
             UseLocation.FiscalSearchYearpdf = FiscalSearchYear;
@@ -2359,7 +2358,8 @@ namespace PerDiem
             // any real date later.
             App.DateLastPhonedHome = Preferences.Get("DateLastPhonedHome", new DateTime(2018, 1, 1));
             App.LocalDataDate = Preferences.Get("LocalDataDate", new DateTime(2018, 1, 1));
-            if (App.LaunchIntroData)
+            // The first launch, with no session yet, checks for updates in LoadDataPage.
+            if (sessioncount != 0)
             {
                 if (App.CheckConnection() && App.DateLastPhonedHome < DateTime.Today && App.LaunchIntroData != true)
                 {

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using SQLite;
 using Xunit;
 
 namespace PerDiem.Tests
@@ -41,6 +44,17 @@ namespace PerDiem.Tests
             Assert.DoesNotContain("favesRecentslists", screens[10]);
             Assert.Contains("StackLayout favesRecentslists", screens[12]);
             Assert.DoesNotContain("ListView", screens[12]);
+
+            // A name that one destination starts with also finds the places of that name at the
+            // standard rate.
+            string home = phone.CopyOfLaunchedHome();
+            using (var db = new SQLiteConnection(Path.Combine(home, "PerDiem.db")))
+            {
+                db.Execute("insert into usps (Zip, City, County, State) values ('20701', 'ANNAPOLIS JUNCTION', 'HOWARD', 'MD')");
+                db.Execute("insert into perdiem_destination_zip (DestinationID, Zip, FiscalYear, State) values ('930', '20701', ?, 'MD')", DateTime.Today.AddMonths(3).Year);
+            }
+            string annapolis = StandInPhone.Screens(phone.Run(home, "tap DestinationCityState\ntype searchBar ann\nscreen"))[2];
+            Assert.Contains("0: Annapolis, MD | Anne Arundel\n    1: Standard Rate | Applies for all locations without specified rates\n", annapolis);
         }
 
         [Fact]
@@ -57,12 +71,14 @@ namespace PerDiem.Tests
         {
             string home = phone.CopyOfLaunchedHome();
             string output = phone.Run(home, Choose("denv", 0) + Choose("aspen", 0) + Choose("bould", 0) + Choose("rich", 0) + Choose("balt", 0) + Choose("annap", 0) +
-                "tap DestinationCityState\nscreen\ntap ☆\ntap ☆\ntap ☆\ntap ☆\nscreen");
+                "tap DestinationCityState\nscreen\ntap ☆\ntap ☆\ntap ☆\ntap ☆\nscreen\ntap Add to Favorites\nscreen");
             var screens = StandInPhone.Screens(output);
             Assert.Equal(new[] { "Annapolis, MD", "Baltimore, MD", "Richmond, VA", "Boulder, CO", "Aspen, CO" }, Rows(screens[19], "recentsList"));
             Assert.Contains("ALERT Maximum Number of Favorites Added | You have added the maximum number of favorites | OK", screens[23]);
             Assert.Equal(new[] { "ANNAPOLIS, MD", "BALTIMORE, MD", "RICHMOND, VA" }, Rows(screens[24], "favoritesList"));
             Assert.Equal(new[] { "Boulder, CO", "Aspen, CO" }, Rows(screens[24], "recentsList"));
+            Assert.Contains("ALERT Maximum Number of Favorites Added", screens[25]);
+            Assert.Equal(new[] { "Boulder, CO", "Aspen, CO" }, Rows(screens[26], "recentsList"));
 
             screens = StandInPhone.Screens(phone.Run(home, "tap DestinationCityState\ntap ★\nscreen\ntap EDIT\ntap Delete\nscreen\ntap DONE\ntap Aspen, CO\nscreen"));
             Assert.Equal(new[] { "BALTIMORE, MD", "RICHMOND, VA" }, Rows(screens[2], "favoritesList"));

@@ -87,5 +87,19 @@ namespace PerDiem.Tests
             Assert.Equal(0, Count(home, "select count(*) from perdiem_destination_rate where FiscalYear = 2027"));
             Assert.Equal(16, Count(home, "select count(*) from usps"));
         }
+
+        [Fact]
+        public void ALaterStartOnANewDayDownloadsAMissingYear()
+        {
+            string home = phone.CopyOfLaunchedHome();
+            string year = new PerDiemRepository(Path.Combine(home, "PerDiem.db")).LatestLocalFiscalYear();
+            using (var db = new SQLiteConnection(Path.Combine(home, "PerDiem.db")))
+                db.Execute("delete from perdiem_destination_rate where FiscalYear = ?", year);
+            string preferences = Path.Combine(home, "preferences");
+            File.WriteAllLines(preferences, File.ReadAllLines(preferences).Where(line => !line.StartsWith("DateLastPhonedHome")));
+
+            phone.Run(home, "screen");
+            Assert.Equal(13, Count(home, "select count(*) from perdiem_destination_rate where FiscalYear = " + year));
+        }
     }
 }

@@ -99,15 +99,17 @@ namespace PerDiem.Tests
         public void TheFiscalYearTabListsOctoberToSeptemberAndMovesByYear()
         {
             int year = FiscalYear(DateTime.Today);
-            var screens = StandInPhone.Screens(phone.Run(phone.CopyOfLaunchedHome(), Aspen + "tap Fiscal Year\nscreen\ntap DecreaseFiscalYear\nscreen\ntap IncreaseFiscalYear\nscreen"));
-            Assert.Contains("Label FiscalYearLabel: FY " + year, screens[4]);
-            Assert.Contains("Label OctLodging: $200\n      Label OctFullDay: $79\n      Label OctFirstLast: $59.25", screens[4]);
-            Assert.Contains("Label DecLodging: $350", screens[4]);
-            Assert.Contains("Label AprLodging: $190", screens[4]);
-            Assert.Contains("Label SepLodging: $200\n      Label SepFullDay: $79\n      Label SepFirstLast: $59.25", screens[4]);
-            Assert.Contains("Label FiscalYearLabel: FY " + (year - 1), screens[6]);
-            Assert.Contains("[Button IncreaseFiscalYear: >]", screens[6]);
+            var screens = StandInPhone.Screens(phone.Run(phone.CopyOfLaunchedHome(),
+                "tap Fiscal Year\ntap DecreaseFiscalYear\nscreen\ntap IncreaseFiscalYear\n" + Aspen + "tap Fiscal Year\nscreen\ntap DecreaseFiscalYear\nscreen\ntap IncreaseFiscalYear\nscreen"));
+            Assert.Contains("Label FiscalYearLabel: FY " + (year - 1), screens[2]);
             Assert.Contains("Label FiscalYearLabel: FY " + year, screens[8]);
+            Assert.Contains("Label OctLodging: $200\n      Label OctFullDay: $79\n      Label OctFirstLast: $59.25", screens[8]);
+            Assert.Contains("Label DecLodging: $350", screens[8]);
+            Assert.Contains("Label AprLodging: $190", screens[8]);
+            Assert.Contains("Label SepLodging: $200\n      Label SepFullDay: $79\n      Label SepFirstLast: $59.25", screens[8]);
+            Assert.Contains("Label FiscalYearLabel: FY " + (year - 1), screens[10]);
+            Assert.Contains("[Button IncreaseFiscalYear: >]", screens[10]);
+            Assert.Contains("Label FiscalYearLabel: FY " + year, screens[12]);
         }
 
         [Fact]
