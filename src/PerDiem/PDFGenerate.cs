@@ -44,8 +44,9 @@ namespace PerDiem
         {
 
             // FileMode.Create replaces any existing file at this path. The stream is handed to the
-            // writer, and Close at the end of the method finishes the PDF.
-            FileStream fs = new FileStream(filePath, FileMode.Create);
+            // writer, Close at the end of the method finishes the PDF, and the using releases the
+            // stream when the method ends early.
+            using FileStream fs = new FileStream(filePath, FileMode.Create);
             Document document = new Document();
             PdfWriter writer = PdfWriter.GetInstance(document, fs);
 
@@ -53,7 +54,8 @@ namespace PerDiem
             document.Open();
 
             // The logo is fetched over the network every time a report is built. If the fetch
-            // fails, the exception escapes after the file has been created and before Close runs.
+            // fails, the exception escapes after the file has been created and before Close runs,
+            // leaving the file unfinished.
             Uri uri = new Uri(LogoUrl);
             var gif = Image.GetInstance(uri);
             // Scales the downloaded logo to 24% of its pixel size so it sits as a small header.
@@ -223,7 +225,7 @@ namespace PerDiem
         public void GenerateDateRangeDocOnly(String filePath,  UseLocationPage data)
         {
 
-            FileStream fs = new FileStream(filePath, FileMode.Create);
+            using FileStream fs = new FileStream(filePath, FileMode.Create);
             Document document = new Document();
             PdfWriter writer = PdfWriter.GetInstance(document, fs);
 
@@ -511,7 +513,7 @@ namespace PerDiem
         public void GenerateFiscalYearDocOnly(String filePath, UseLocationPage data)
         {
 
-            FileStream fs = new FileStream(filePath, FileMode.Create);
+            using FileStream fs = new FileStream(filePath, FileMode.Create);
             Document document = new Document();
             PdfWriter writer = PdfWriter.GetInstance(document, fs);
 
@@ -746,7 +748,7 @@ namespace PerDiem
             {
                 // The fixed name means each new monthly report overwrites the previous one in the
                 // documents folder.
-                FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_Monthly.pdf"),
+                using FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_Monthly.pdf"),
                     FileMode.Create, FileAccess.ReadWrite);
                 Document document = new Document();
                 PdfWriter writer = PdfWriter.GetInstance(document, fileStream);
@@ -910,7 +912,7 @@ namespace PerDiem
             }
             else
             {
-                FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_DateRange.pdf"),
+                using FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_DateRange.pdf"),
                     FileMode.Create, FileAccess.ReadWrite);
                 Document document = new Document();
                 PdfWriter writer = PdfWriter.GetInstance(document, fileStream);
@@ -1181,7 +1183,7 @@ namespace PerDiem
             }
             else
             {
-                FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_FiscalYear.pdf"),
+                using FileStream fileStream = new FileStream(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerDiem_Data_FiscalYear.pdf"),
                     FileMode.Create, FileAccess.ReadWrite);
                 Document document = new Document();
                 PdfWriter writer = PdfWriter.GetInstance(document, fileStream);

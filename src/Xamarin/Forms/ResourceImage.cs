@@ -6,7 +6,7 @@ namespace Xamarin.Forms
     public class ResourceImage : Image
     {
         public static readonly BindableProperty ResourceProperty =
-         BindableProperty.Create("Resource", typeof(string), typeof(string), default(string),
+         BindableProperty.Create("Resource", typeof(string), typeof(ResourceImage), default(string),
            BindingMode.OneWay, null, ResourceChanged);
 
         private static void ResourceChanged(BindableObject bindable, object oldvalue, object newvalue)
