@@ -32,6 +32,21 @@ namespace PerDiem
         private static readonly string DateLastUpdated = "latestfy";
         private static readonly string USZIPCodes = "usps";
 
+        /// <summary>
+        /// The server's error body, or null when there is none or it is not JSON.
+        /// </summary>
+        private static BadRequest ReadBadRequest(string json)
+        {
+            try
+            {
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         //GALVIVO API CALLS
         public static async Task<APIReturn> GetLastUpdateDate()
         {
@@ -81,14 +96,7 @@ namespace PerDiem
                 // details reach the caller alongside the spaced status name. A request that got no
                 // response reports the exception's message, and a body that is empty or not JSON
                 // leaves Message and Details null.
-                BadRequest returnObject = null;
-                try
-                {
-                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                }
-                catch
-                {
-                }
+                BadRequest returnObject = ReadBadRequest(json);
                 _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 _return.Message = returnObject?.Message;
                 _return.Details = returnObject?.Details;
@@ -143,14 +151,7 @@ namespace PerDiem
             }
             catch (Exception ex)
             {
-                BadRequest returnObject = null;
-                try
-                {
-                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                }
-                catch
-                {
-                }
+                BadRequest returnObject = ReadBadRequest(json);
                 _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 _return.Message = returnObject?.Message;
                 _return.Details = returnObject?.Details;
@@ -202,14 +203,7 @@ namespace PerDiem
             }
             catch (Exception ex)
             {
-                BadRequest returnObject = null;
-                try
-                {
-                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                }
-                catch
-                {
-                }
+                BadRequest returnObject = ReadBadRequest(json);
                 _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 _return.Message = returnObject?.Message;
                 _return.Details = returnObject?.Details;
@@ -261,14 +255,7 @@ namespace PerDiem
             }
             catch (Exception ex)
             {
-                BadRequest returnObject = null;
-                try
-                {
-                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                }
-                catch
-                {
-                }
+                BadRequest returnObject = ReadBadRequest(json);
                 _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 _return.Message = returnObject?.Message;
                 _return.Details = returnObject?.Details;
@@ -319,14 +306,7 @@ namespace PerDiem
             }
             catch (Exception ex)
             {
-                BadRequest returnObject = null;
-                try
-                {
-                    returnObject = Newtonsoft.Json.JsonConvert.DeserializeObject<BadRequest>(json);
-                }
-                catch
-                {
-                }
+                BadRequest returnObject = ReadBadRequest(json);
                 _return.Error = response == null ? ex.Message : Regex.Replace(response.StatusCode.ToString(), "([a-z])([A-Z])", "$1 $2");
                 _return.Message = returnObject?.Message;
                 _return.Details = returnObject?.Details;
