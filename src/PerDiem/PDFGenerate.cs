@@ -57,10 +57,10 @@ namespace PerDiem
             // fails, the exception escapes after the file has been created and before Close runs,
             // leaving the file unfinished.
             Uri uri = new Uri(LogoUrl);
-            var gif = Image.GetInstance(uri);
+            var logo = Image.GetInstance(uri);
             // Scales the downloaded logo to 24% of its pixel size so it sits as a small header.
-            gif.ScalePercent(24f);
-            document.Add(gif);
+            logo.ScalePercent(24f);
+            document.Add(logo);
             document.Add(new Paragraph(" "));
 
             //Set the default font. You can set different ones for the title
@@ -75,12 +75,10 @@ namespace PerDiem
             document.Add(new Paragraph(" "));
 
             Phrase location = new Phrase();
-            // The cast needs locationpdf to hold a string. Any other runtime type throws
-            // InvalidCastException here.
-            location.Add(new Chunk((string)data.locationpdf, standardFont));
+            location.Add(new Chunk(data.locationpdf, standardFont));
 
             Phrase month = new Phrase();
-            month.Add(new Chunk((string)data.monthlabelpdf, standardFont));
+            month.Add(new Chunk(data.monthlabelpdf, standardFont));
 
             Paragraph locationLine = new Paragraph(location);
             Paragraph monthLine = new Paragraph(month);
@@ -114,7 +112,7 @@ namespace PerDiem
             // multiplied by a double, so 59 becomes 44.25 and 64 becomes 48. There is no format
             // string, so whole results print without cents, as "$48". Non-numeric or fractional
             // text in Meals makes short.Parse throw.
-            table.AddCell("$" + ((short.Parse((string)data.LodgingMealspdf.Meals)) * 0.75).ToString());
+            table.AddCell("$" + ((short.Parse(data.LodgingMealspdf.Meals)) * 0.75).ToString());
 
             // Aligns the table to the left edge. A PdfPTable does not span the full page width by
             // default, so without this it would be centred.
@@ -233,9 +231,9 @@ namespace PerDiem
             document.Open();
 
             Uri uri = new Uri(LogoUrl);
-            var gif = Image.GetInstance(uri);
-            gif.ScalePercent(24f);
-            document.Add(gif);
+            var logo = Image.GetInstance(uri);
+            logo.ScalePercent(24f);
+            document.Add(logo);
             document.Add(new Paragraph(" "));
 
             //Set the default font. You can set different ones for the title
@@ -252,7 +250,7 @@ namespace PerDiem
             Phrase location = new Phrase();
             // The format "MMMM dd',' yyyy" prints the full month name and a two-digit day, as in
             // "March 05, 2021". The comma is quoted so it appears literally.
-            location.Add(new Chunk((string)data.locationpdf + ", " + (string)data.tripDatesPDF.start.ToString("MMMM dd',' yyyy") + " - " + (string)data.tripDatesPDF.end.ToString("MMMM dd',' yyyy"), standardFont));
+            location.Add(new Chunk(data.locationpdf + ", " + data.tripDatesPDF.start.ToString("MMMM dd',' yyyy") + " - " + data.tripDatesPDF.end.ToString("MMMM dd',' yyyy"), standardFont));
             Paragraph locationLine = new Paragraph(location);
 
             locationLine.SetAlignment("Justify");
@@ -291,7 +289,7 @@ namespace PerDiem
                 table.AddCell("$" + string.Format("{0:n}", lodgingPrice));
 
                 // The first month's nights also count the first day.
-                table.AddCell((string)(data.nightsByMonthPDF[kvp.Key] + (kvp.Key == data.mieByMonthPDF.First().Key ? 1 : 0)).ToString());
+                table.AddCell((data.nightsByMonthPDF[kvp.Key] + (kvp.Key == data.mieByMonthPDF.First().Key ? 1 : 0)).ToString());
 
                 decimal lodgingTotal = Convert.ToDecimal(data.lodgingTotalByMonthPDF[kvp.Key].ToString());
                 table.AddCell("$" + string.Format("{0:n}", lodgingTotal));
@@ -389,19 +387,19 @@ namespace PerDiem
             document.Add(new Paragraph(" "));
 
             //table BreakdownYearTable
-            PdfPTable BreakdownYearTable = new PdfPTable((int)data.number_of_yearspdf.Count + 1);
+            PdfPTable BreakdownYearTable = new PdfPTable(data.number_of_yearspdf.Count + 1);
 
             BreakdownYearTable.AddCell("Meal");
             // The year header order matches the index order of MieBreakdownAllPDF. Entry i
             // supplies every value in column i.
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 BreakdownYearTable.AddCell("FY " + data.number_of_yearspdf[i].ToString());
             }
 
             BreakdownYearTable.AddCell("Breakfast");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal breakfastValue = Convert.ToDecimal(data.MieBreakdownAllPDF[i].Breakfast.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", breakfastValue));
@@ -409,7 +407,7 @@ namespace PerDiem
 
             BreakdownYearTable.AddCell("Lunch");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal lunchValue = Convert.ToDecimal(data.MieBreakdownAllPDF[i].Lunch.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", lunchValue));
@@ -417,7 +415,7 @@ namespace PerDiem
 
             BreakdownYearTable.AddCell("Dinner");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal dinnerValue = Convert.ToDecimal(data.MieBreakdownAllPDF[i].Dinner.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", dinnerValue));
@@ -425,7 +423,7 @@ namespace PerDiem
 
             BreakdownYearTable.AddCell("Incidentals");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal incidentalsValue = Convert.ToDecimal(data.MieBreakdownAllPDF[i].Incidental.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", incidentalsValue));
@@ -433,7 +431,7 @@ namespace PerDiem
 
             BreakdownYearTable.AddCell("M&IE Total");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal totalValue1 = Convert.ToDecimal(data.MieBreakdownAllPDF[i].Total.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", totalValue1));
@@ -441,7 +439,7 @@ namespace PerDiem
 
             BreakdownYearTable.AddCell("First and Last Day");
 
-            for (int i = 0; i < (int)data.number_of_yearspdf.Count; i++)
+            for (int i = 0; i < data.number_of_yearspdf.Count; i++)
             {
                 decimal firstLastDayValue = Convert.ToDecimal(data.MieBreakdownAllPDF[i].FirstLastDay.ToString());
                 BreakdownYearTable.AddCell("$" + string.Format("{0:n}", firstLastDayValue));
@@ -521,9 +519,9 @@ namespace PerDiem
             document.Open();
 
             Uri uri = new Uri(LogoUrl);
-            var gif = Image.GetInstance(uri);
-            gif.ScalePercent(24f);
-            document.Add(gif);
+            var logo = Image.GetInstance(uri);
+            logo.ScalePercent(24f);
+            document.Add(logo);
             document.Add(new Paragraph(" "));
 
             //Set the default font. You can set different ones for the title
@@ -538,7 +536,7 @@ namespace PerDiem
             document.Add(new Paragraph(" "));
 
             Phrase location_Month = new Phrase();
-            location_Month.Add(new Chunk((string)data.locationpdf + ", " + (string)data.monthlabelpdf, standardFont));
+            location_Month.Add(new Chunk(data.locationpdf + ", " + data.monthlabelpdf, standardFont));
             Paragraph locationMonthLine = new Paragraph(location_Month);
 
             title.SetAlignment("Justify");
@@ -580,7 +578,7 @@ namespace PerDiem
             // Computed once from App.FiscalCurrentDestination.Meals and reused for all twelve
             // months, while the Meals column reads data.FiscalCurrentDestinationPDF. For a meals
             // value of 59 every row shows "$44.25". The text must parse as a short.
-            decimal value = Convert.ToDecimal(short.Parse((string)App.FiscalCurrentDestination.Meals) * 0.75);
+            decimal value = Convert.ToDecimal(short.Parse(App.FiscalCurrentDestination.Meals) * 0.75);
             date_DataTable_Table.AddCell("$" + string.Format("{0:n}", value));
 
             date_DataTable_Table.AddCell("Nov");
@@ -757,9 +755,9 @@ namespace PerDiem
                 document.Open();
 
                 Uri uri = new Uri(LogoUrl);
-                var gif = Image.GetInstance(uri);
-                gif.ScalePercent(24f);
-                document.Add(gif);
+                var logo = Image.GetInstance(uri);
+                logo.ScalePercent(24f);
+                document.Add(logo);
                 document.Add(new Paragraph(" "));
 
                 //Set the default font. You can set different ones for the title
@@ -774,10 +772,10 @@ namespace PerDiem
                 document.Add(new Paragraph(" "));
 
                 Phrase location = new Phrase();
-                location.Add(new Chunk((string)data.locationpdf, standardFont));
+                location.Add(new Chunk(data.locationpdf, standardFont));
 
                 Phrase month = new Phrase();
-                month.Add(new Chunk((string)data.monthlabelpdf, standardFont));
+                month.Add(new Chunk(data.monthlabelpdf, standardFont));
 
                 Paragraph locationLine = new Paragraph(location);
                 Paragraph monthLine = new Paragraph(month);
@@ -806,7 +804,7 @@ namespace PerDiem
                 date_DataTable_Table.AddCell("$" + data.LodgingMealspdf.Meals);
                 // Same 75% rule as the first and last day column, with the same parse and
                 // formatting behaviour, for example 64 prints as "$48".
-                date_DataTable_Table.AddCell("$" + ((short.Parse((string)data.LodgingMealspdf.Meals)) * 0.75).ToString());
+                date_DataTable_Table.AddCell("$" + ((short.Parse(data.LodgingMealspdf.Meals)) * 0.75).ToString());
 
                 date_DataTable_Table.HorizontalAlignment = Element.ALIGN_LEFT;  // Align Date Data to Left of Doc
                 document.Add(date_DataTable_Table); // Add table to document
@@ -921,9 +919,9 @@ namespace PerDiem
                 document.Open();
 
                 Uri uri = new Uri(LogoUrl);
-                var gif = Image.GetInstance(uri);
-                gif.ScalePercent(24f);
-                document.Add(gif);
+                var logo = Image.GetInstance(uri);
+                logo.ScalePercent(24f);
+                document.Add(logo);
                 document.Add(new Paragraph(" "));
 
                 //Set the default font. You can set different ones for the title
@@ -938,7 +936,7 @@ namespace PerDiem
                 document.Add(new Paragraph(" "));
 
                 Phrase location = new Phrase();
-                location.Add(new Chunk((string)data.locationpdf + ", " + (string)data.tripDatesPDF.start.ToString("MMMM dd',' yyyy") + " - " + (string)data.tripDatesPDF.end.ToString("MMMM dd',' yyyy"), standardFont));
+                location.Add(new Chunk(data.locationpdf + ", " + data.tripDatesPDF.start.ToString("MMMM dd',' yyyy") + " - " + data.tripDatesPDF.end.ToString("MMMM dd',' yyyy"), standardFont));
                 Paragraph locationLine = new Paragraph(location);
 
                 locationLine.SetAlignment("Justify");
@@ -1192,9 +1190,9 @@ namespace PerDiem
                 document.Open();
 
                 Uri uri = new Uri(LogoUrl);
-                var gif = Image.GetInstance(uri);
-                gif.ScalePercent(24f);
-                document.Add(gif);
+                var logo = Image.GetInstance(uri);
+                logo.ScalePercent(24f);
+                document.Add(logo);
                 document.Add(new Paragraph(" "));
 
                 //Set the default font. You can set different ones for the title
@@ -1209,7 +1207,7 @@ namespace PerDiem
                 document.Add(new Paragraph(" "));
 
                 Phrase location_Month = new Phrase();
-                location_Month.Add(new Chunk((string)data.locationpdf + ", " + (string)data.monthlabelpdf, standardFont));
+                location_Month.Add(new Chunk(data.locationpdf + ", " + data.monthlabelpdf, standardFont));
                 Paragraph locationMonthLine = new Paragraph(location_Month);
 
                 title.SetAlignment("Justify");
@@ -1248,7 +1246,7 @@ namespace PerDiem
 
                 // The first and last day value comes from App.FiscalCurrentDestination, not from
                 // data, and is computed once for all twelve rows. A meals value of 59 gives 44.25.
-                decimal value = Convert.ToDecimal(short.Parse((string)App.FiscalCurrentDestination.Meals) * 0.75);
+                decimal value = Convert.ToDecimal(short.Parse(App.FiscalCurrentDestination.Meals) * 0.75);
                 date_DataTable_Table.AddCell("$" + string.Format("{0:n}", value));
 
                 date_DataTable_Table.AddCell("Nov");
