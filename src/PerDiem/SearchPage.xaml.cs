@@ -139,16 +139,16 @@ namespace PerDiem
             if (e.SelectedItem.GetType().ToString() == "PerDiem.CityStateCounty")
             {
                 var item = e.SelectedItem as CityStateCounty;
-                test1(item);
+                SelectCityStateCounty(item);
             }
             else
             {
                 var item = e.SelectedItem as PerDiemDestinationRate;
-                test2(item);
+                SelectDestinationRate(item);
             }
         }
    
-        public async void test1(CityStateCounty selectedItem)
+        public async void SelectCityStateCounty(CityStateCounty selectedItem)
         {
 
             // Destinations outside the continental US are refused with an alert and are never
@@ -198,7 +198,7 @@ namespace PerDiem
             }
         }
 
-        private async void test2(PerDiemDestinationRate selectedItem)
+        private async void SelectDestinationRate(PerDiemDestinationRate selectedItem)
         {
             //Close page; ship off
             List<string> excludedStates = new List<string> { "AK", "HI", "AS", "GU", "CM", "PR", "VI", "AA", "AE", "AP", "FM", "MH", "PW" };
@@ -479,12 +479,12 @@ namespace PerDiem
             if (item.GetType().ToString() == "PerDiem.CityStateCounty")
             {
                 var citem = item as CityStateCounty;
-                test1(citem);
+                SelectCityStateCounty(citem);
             }
             else
             {
                 var pitem = item as PerDiemDestinationRate;
-                test2(pitem);
+                SelectDestinationRate(pitem);
             }
         }
 
@@ -497,12 +497,12 @@ namespace PerDiem
             if (item.GetType().ToString() == "PerDiem.CityStateCounty")
             {
                 var citem = item as CityStateCounty;
-                test1(citem);
+                SelectCityStateCounty(citem);
             }
             else
             {
                 var pitem = item as PerDiemDestinationRate;
-                test2(pitem);
+                SelectDestinationRate(pitem);
             }
         }
 
