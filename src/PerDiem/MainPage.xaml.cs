@@ -21,9 +21,8 @@ namespace PerDiem
         public MainPage()
         {
             InitializeComponent();
-            string pageCalled = "MainPage";
             // Logs every construction with the platform name and device model.
-            DependencyService.Get<IAnalyticsService>().LogEvent(pageCalled, DeviceInfo.Platform.ToString(), DeviceInfo.Model);
+            DependencyService.Get<IAnalyticsService>().LogEvent("MainPage", DeviceInfo.Platform.ToString(), DeviceInfo.Model);
 
             tabUseLocationPage = new UseLocationPage();
             tabFAQPage = new FAQPage();

@@ -34,8 +34,7 @@ namespace PerDiem
             MonthLabel.Text = longMonth[SearchDate.Month] + " " + SearchDate.Year;
             FiscalYearLabel.Text = "FY " + CalendarDateToFiscalYear(SearchYear);
 
-            Color color = new Color(255, 255, 255, .5);
-            EditLocationRow.BackgroundColor = color;
+            EditLocationRow.BackgroundColor = new Color(255, 255, 255, .5);
         }
 
         /// <summary>

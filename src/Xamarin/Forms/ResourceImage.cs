@@ -14,8 +14,7 @@ namespace Xamarin.Forms
 
             // The name is looked up only in the assembly that defines ResourceImage, so the image
             // must be embedded in that assembly.
-            string _string = (string)newvalue;
-            ((Image)bindable).Source = ImageSource.FromResource(_string, Assembly.GetAssembly(typeof(ResourceImage)));
+            ((Image)bindable).Source = ImageSource.FromResource((string)newvalue, Assembly.GetAssembly(typeof(ResourceImage)));
         }
 
         public string Resource
