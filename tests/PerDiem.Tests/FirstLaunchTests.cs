@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using SQLite;
@@ -60,11 +59,8 @@ namespace PerDiem.Tests
         public void AFailedDownloadLeavesTheYearAndTheZipListAsTheyWere()
         {
             // A server that names a new fiscal year, then answers each download with an empty 500.
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
             var http = new HttpListener();
-            http.Prefixes.Add("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
-            listener.Stop();
+            http.Prefixes.Add("http://127.0.0.1:" + StandInPhone.FreePort() + "/");
             http.Start();
             Task.Run(async () =>
             {

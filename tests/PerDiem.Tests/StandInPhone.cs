@@ -18,10 +18,7 @@ namespace PerDiem.Tests
 
         public StandInPhone()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             server = Start("GalvivoApi.dll", port.ToString(), new Dictionary<string, string>());
             server.StandardOutput.ReadLine();
             Server = "http://127.0.0.1:" + port;
@@ -44,6 +41,16 @@ namespace PerDiem.Tests
 
         /// <summary>What each command printed, by the command's place in the input.</summary>
         public static string[] Screens(string output) => ("\n" + output).Split("\n> ")[1..];
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         public static string NewHome() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "perdiem-device-" + Guid.NewGuid())).FullName;
 
